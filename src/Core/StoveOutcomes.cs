@@ -1,0 +1,1 @@
+namespace CookingHub.Core;
