@@ -16,7 +16,6 @@ public sealed record ForecastOdds(int RecipeId, Odds? Odds);
 // One thing that would raise the best chance. ItemId is the stack to add
 // or to use. PerfectGain is the absolute rise in the share that cooks
 // Perfect, or null when the change was not worked out.
-public enum NudgeKind { Season, Swap }
 public sealed record Nudge(NudgeKind Kind, int ItemId, double? PerfectGain);
 
 // Every forecast the stove holds, each with its share breakdown, and the

@@ -121,7 +121,7 @@ public static class Finder
         }).ToList();
 
         // Locked is checked first, whatever the counts. Example: wants of 2 with 1 on hand and 1
-        // with 0 on hand miss 2 in total, giving TooMuch.
+        // with 0 on hand miss 2 in total, giving Short.
         var missing = needs.Sum(need => need.Missing);
         Readiness state;
         if (!recipe.IsUnlocked(kitchen.Level, kitchen.CraftUnlocked))
@@ -130,11 +130,11 @@ public static class Finder
         }
         else if (missing is 1)
         {
-            state = Readiness.OneMissing;
+            state = Readiness.MissingOne;
         }
         else
         {
-            state = missing is 0 ? Readiness.Ready : Readiness.TooMuch;
+            state = missing is 0 ? Readiness.Ready : Readiness.Short;
         }
 
         // Looks at every matching stack, including ones a cook might not use, and flags the dish

@@ -1,5 +1,6 @@
 /*
- * Records holding one ingredient's want against stock, and a dish's cooking standing with totals.
+ * Records holding one ingredient's want against stock, a dish's cooking standing with totals, and
+ * the player's kitchen state: cookbook, level, cooked and unlocked recipes, stock and stove.
  */
 namespace CookingHub.Core;
 
@@ -24,4 +25,21 @@ public sealed record Dish(
     bool IsUnlearned = false)
 {
     public int Missing => Needs.Sum(need => need.Missing);
+}
+
+public sealed record Kitchen(
+    Cookbook Book,
+    int Level,
+    IReadOnlyCollection<int> Cooked,
+    IReadOnlyCollection<int> CraftUnlocked,
+    IReadOnlyList<Stack> Stock,
+    Stove Stove,
+    int MultiPotLevel = Kitchen.ShippedMultiPotLevel)
+{
+    public const int ShippedMultiPotLevel = 3;
+
+    /// <summary>
+    /// Multi-pot cooking starts at MultiPotLevel, 3 unless overridden, so level 2 gives false.
+    /// </summary>
+    public bool IsMultiPot => Level >= MultiPotLevel;
 }

@@ -21,5 +21,5 @@ public static class PageWords
     // Every word in one script statement, keyed by its name. `JsText.Literal` does the escaping.
     private static string Statement(bool isChinese) => "window.__slcookinghubWords={" +
         string.Join(",", Texts.Page.Select(word => JsText.Literal(word.Key) + ":" +
-                                                    JsText.Literal(word.Value.Pick(isChinese)))) + "};";
+                                                    JsText.Literal(word.Words.Pick(isChinese)))) + "};";
 }

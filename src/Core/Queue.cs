@@ -5,7 +5,5 @@ using System.Collections.Generic;
 
 namespace CookingHub.Core;
 
-public enum QueueStep { Grow, Heat, Serve }
-
 // One wake-up's worth of a pot's queue: which pot, which step, which recipes.
 public sealed record QueueTurn(long StoveId, QueueStep Step, IReadOnlyList<int> RecipeIds, string Message);
