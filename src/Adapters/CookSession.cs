@@ -288,8 +288,8 @@ internal sealed class CookSession(ICookGame game, IDishGame dishes, IKitchenWatc
             }
         }
 
-        // Empty and Changed turns toast as warnings, all others as successes.
-        var note = new DishNote(turn.Message, turn.Step is QueueStep.Empty or QueueStep.Changed);
+        // Waiting and NotStarted turns toast as warnings, all others as successes.
+        var note = new DishNote(turn.Message, turn.Step is QueueStep.Waiting or QueueStep.NotStarted);
         log($"queue {turn.StoveId}: {turn.Step} -> {turn.Message}");
         Toast(note);
     }

@@ -916,6 +916,19 @@ internal sealed partial class GameCooking : ICookGame, IKitchenWatch, IDishGame
     /// </summary>
     private static Il2CppSystem.Type CookingType => _cookingType ??= Il2CppType.Of<WebUI_Cooking>();
 
+    /// <summary>The game's UI system while it exists; read again only when the object behind it changed.</summary>
+    private ReduxUISystem? Ui()
+    {
+        nint pointer = GameSingleton.Pointer<ReduxUISystem>();
+        if (pointer != _uiPointer)
+        {
+            _uiPointer = pointer;
+            _ui = pointer == 0 ? null : GameSingleton.Existing<ReduxUISystem>();
+        }
+
+        return _ui;
+    }
+
     /// <summary>One slice of a frame's time: two milliseconds.</summary>
     private static readonly long SliceTicks = (long)(Stopwatch.Frequency * 2.0 / 1000);
 

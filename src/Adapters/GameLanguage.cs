@@ -12,4 +12,18 @@ internal static class GameLanguage
 {
     private static nint _settingsPointer;
     private static SettingManager _settings = null!;
+
+    /// <summary>Whether the game is set to Chinese; false while its settings do not exist yet.</summary>
+    public static bool IsChinese()
+    {
+        // The singleton is read again only when the object behind it changed.
+        nint pointer = GameSingleton.Pointer<SettingManager>();
+        if (pointer != _settingsPointer)
+        {
+            _settingsPointer = pointer;
+            _settings = GameSingleton.Existing<SettingManager>();
+        }
+
+        return pointer != 0 && _settings?.IsChinese == true;
+    }
 }
