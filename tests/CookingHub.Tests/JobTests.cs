@@ -1,0 +1,229 @@
+/*
+ * One test a job, through Plugin.Load() and the stand-ins as the example joins them: each presses
+ * what the player presses (a page message, a console command, a saved setting) and checks the
+ * result in the stand-in game's bags and stoves, or in what the plugin sent to its page.
+ */
+using BepInEx;
+using CookingHub.Core;
+using CookingHub.Example;
+using ExiledToolkit;
+using GameCore.HotUpdate.ReduxUI;
+using GameCore.Scripts;
+using static CookingHub.Example.DemoKitchen;
+
+namespace CookingHub.Tests;
+
+public sealed class JobTests
+{
+    private static DemoKitchen Ids => Kitchen.Ids;
+
+    private static ExampleHost Host => Kitchen.Host;
+
+    [Fact]
+    public void ThePageInstallsItselfAnswersReadyAndFollowsTheLanguage()
+    {
+        Kitchen.Open(Ids.WoodStoveId);
+        var from = Host.WebView.ScriptCount;
+        Kitchen.RunUntil(() => Host.WebView.ScriptsFrom(from).Any(script => script.StartsWith("window.__slcookinghub||")), "the page probe");
+
+        // The page has no script yet, so it answers the probe; the plugin sends the embedded page.
+        using var resource = new StreamReader(typeof(Plugin).Assembly.GetManifestResourceStream("CookingHub.page.js")!);
+        var page = resource.ReadToEnd();
+        Host.Post(PageCommand.Prefix + "noscript");
+        Kitchen.RunUntil(() => Host.WebView.ScriptsFrom(from).Contains(page), "the page script");
+
+        // Once ready, the catalogue and the overlay come again, whatever was sent before.
+        from = Host.WebView.ScriptCount;
+        Host.Post(PageCommand.Prefix + "ready");
+        Kitchen.RunUntil(() => Kitchen.Calls("catalog", from).Count > 0 && Kitchen.Calls("cooking", from).Count > 0, "the catalogue and the overlay");
+        Assert.Contains("Tomato and Egg", RecipeNames(Kitchen.Calls("catalog", from)[^1]));
+
+        try
+        {
+            from = Host.WebView.ScriptCount;
+            Host.Command("lang zh");
+            Kitchen.RunUntil(() => Host.WebView.ScriptsFrom(from).Any(script => script.StartsWith(PageWords.Script(true))), "the Chinese words");
+            Kitchen.RunUntil(() => Kitchen.Calls("catalog", from).Any(json => RecipeNames(json).Contains("番茄炒蛋")), "the catalogue in Chinese");
+        }
+        finally
+        {
+            Host.Command("lang en");
+        }
+    }
+
+    [Fact]
+    public void TheCookingScreenShowsTheOverlayOfItsStove()
+    {
+        Kitchen.Open(Ids.WoodStoveId);
+        var overlay = Kitchen.Overlay(overlay => overlay.GetProperty("show").GetBoolean()
+            && overlay.GetProperty("stove").GetProperty("name").GetString() == "Wood stove", "the wood stove's overlay");
+
+        // The pot's spoiled tomato and egg forecast Tomato and Egg, spoiled; the stock offers fresh and a seasoning.
+        Assert.Equal(3, overlay.GetProperty("stove").GetProperty("fuel").GetProperty("have").GetInt32());
+        Assert.Equal([TomatoEgg], overlay.GetProperty("ids").EnumerateArray().Select(id => id.GetInt32()));
+        Assert.Contains("rotten", overlay.GetProperty("lines")[0].GetProperty("parts").EnumerateArray().Select(part => part.GetProperty("kind").GetString()));
+        var nudges = overlay.GetProperty("nudges").EnumerateArray().Select(nudge => (nudge.GetProperty("kind").GetString(), nudge.GetProperty("item").GetInt32()));
+        Assert.Equal([("season", Salt), ("swap", Tomato)], nudges);
+        var tomato = overlay.GetProperty("pantry").EnumerateArray().Single(shelf => shelf.GetProperty("item").GetInt32() == Tomato);
+        Assert.Equal(2, tomato.GetProperty("count").GetInt32());
+
+        Host.Command("close");
+        Kitchen.Overlay(overlay => !overlay.GetProperty("show").GetBoolean(), "the overlay hidden");
+    }
+
+    [Fact]
+    public void LoadEmptiesThePotAndFillsItForTheRecipeSpoilingFirst()
+    {
+        Kitchen.Open(Ids.WoodStoveId);
+
+        Assert.Equal("The pot is filled for Rice Bowl.", Kitchen.Press("fill|" + RiceBowl));
+
+        // Rice and the egg a day from spoiling; what the pot held went back to the bag.
+        Assert.Equal([Rice, Egg], Kitchen.Bag(Ids.WoodStoveId));
+        Assert.Contains(Kitchen.Items.GetItemDataList(Ids.WoodStoveId), item => item.ItemConfigId == Egg && item.TimeLeft < 24);
+        Assert.Contains(Tomato, Kitchen.Bag(Ids.RoleId));
+    }
+
+    [Fact]
+    public void AddPutsOneFoodInThePot()
+    {
+        Kitchen.Open(Ids.WoodStoveId);
+
+        Assert.Equal("Added Salt.", Kitchen.Press("add|" + Salt));
+
+        Assert.Equal([Tomato, Egg, Salt], Kitchen.Bag(Ids.WoodStoveId));
+        Assert.Single(Kitchen.Bag(Ids.RoleId).Concat(Kitchen.Bag(Ids.ChestId)), item => item == Salt);
+    }
+
+    [Fact]
+    public void SwapTradesTheSpoiledFoodInThePotForFresh()
+    {
+        Kitchen.Open(Ids.WoodStoveId);
+
+        Assert.Equal("Swapped the spoiled Tomato for fresh.", Kitchen.Press("swap|" + Tomato));
+
+        var now = GameCore.HotUpdate.Battle.Logic.Furniture.GetCompressorNowHours();
+        Assert.Equal([Tomato, Egg], Kitchen.Bag(Ids.WoodStoveId));
+        Assert.All(Kitchen.Items.GetItemDataList(Ids.WoodStoveId), item => Assert.True(item.StartTime + item.TimeLeft > now));
+        Assert.Contains(Kitchen.Items.GetItemDataList(Ids.RoleId), item => item.ItemConfigId == Tomato && item.StartTime + item.TimeLeft < now);
+    }
+
+    [Fact]
+    public void RepeatLoadsWhatTheStoveCookedLastAndAsksToStartIt()
+    {
+        Kitchen.Open(Ids.WoodStoveId);
+        Assert.Equal("Nothing has been cooked on this stove since the game started.", Kitchen.Press("repeat"));
+        Assert.Equal("The pot is filled for Tomato and Egg.", Kitchen.Press("fill|" + TomatoEgg));
+
+        // The game's own start button; the plugin sees the stove cooking what it forecast.
+        Host.Command("start");
+        Kitchen.Overlay(overlay => overlay.GetProperty("last").ValueKind == System.Text.Json.JsonValueKind.Number
+            && overlay.GetProperty("last").GetInt32() == TomatoEgg, "the last dish recorded");
+        Kitchen.RunUntil(() => !Kitchen.Cooking(Ids.WoodStoveId).IsCooking, "the dish", speed: 20);
+
+        Assert.Equal("The pot is filled for Tomato and Egg. Starting it.", Kitchen.Press("repeat"));
+        Assert.Equal([Tomato, Egg], Kitchen.Bag(Ids.WoodStoveId));
+        Kitchen.Overlay(overlay => overlay.GetProperty("start").GetInt32() > 0, "a start token for the page");
+    }
+
+    [Fact]
+    public void TopUpFillsTheFreeFuelSlotsFromStorage()
+    {
+        Kitchen.Open(Ids.WoodStoveId);
+        var slots = Kitchen.Cooking(Ids.WoodStoveId).GetFuelSlots().Count;
+        var free = Kitchen.Cooking(Ids.WoodStoveId).MaxFuelSlots - slots;
+
+        Assert.Equal($"Added {Math.Min(free, 3)} fuel.", Kitchen.Press("topup"));
+
+        Assert.Equal(slots + Math.Min(free, 3), Kitchen.Cooking(Ids.WoodStoveId).GetFuelSlots().Count);
+        Assert.Equal(3 - Math.Min(free, 3), Kitchen.Bag(Ids.RoleId).Count(item => item == Firewood));
+    }
+
+    [Fact]
+    public void AQueuedDishCooksOnAnIdleStoveByItself()
+    {
+        Kitchen.Open(Ids.WoodStoveId);
+        Assert.Equal("Queued Vegetable Stew.", Kitchen.Press("queue|" + VegetableStew));
+        Assert.Equal("Removed Vegetable Stew from the queue.", Kitchen.Press("unqueue|" + VegetableStew));
+        Assert.Equal("Queued Vegetable Stew.", Kitchen.Press("queue|" + VegetableStew));
+        Kitchen.Overlay(overlay => overlay.GetProperty("queue").EnumerateArray().Select(id => id.GetInt32()).SequenceEqual([VegetableStew]), "the queue shown");
+
+        // The player closes the screen and takes the pot's food out; the idle stove starts the queued dish.
+        Host.Command("close");
+        foreach (var item in Kitchen.Items.GetItemDataList(Ids.WoodStoveId))
+        {
+            Kitchen.Items.TryQuickMoveItem(item.InstanceId, Ids.WoodStoveId, Ids.RoleId, false, false);
+        }
+
+        Kitchen.RunUntil(() => Kitchen.Cooking(Ids.WoodStoveId).IsCooking, "the stove to start");
+        Assert.Equal([VegetableStew], Kitchen.Cooking(Ids.WoodStoveId).Recipes);
+        Kitchen.RunUntil(() => Kitchen.Bag(Ids.WoodStoveId).SequenceEqual([100 + VegetableStew]), "the stew", speed: 20);
+        Assert.Contains(Toasts.Shown, toast => toast.Text == "Started Vegetable Stew from the queue on Wood stove." && toast.Kind == ToastKind.Success);
+    }
+
+    [Fact]
+    public void AFinishedDishIsPutAwayInTheStorageTaggedForIt()
+    {
+        Kitchen.Open(null);
+        var dish = Kitchen.Items.Create(Ids.PowerStoveId, 100 + RiceBowl, 1);
+        try
+        {
+            Host.Command("set General PutDishesAway true");
+            Kitchen.RunUntil(() => dish.OwnerId == Ids.CabinetId, "the dish in the cabinet");
+            Assert.Contains(Toasts.Shown, toast => toast.Text == "Put Rice Bowl away in Dish cabinet.");
+        }
+        finally
+        {
+            Host.Command("set General PutDishesAway false");
+        }
+    }
+
+    [Fact]
+    public void SettingsApplyLiveThroughTheToolkit()
+    {
+        Kitchen.Open(Ids.WoodStoveId);
+        try
+        {
+            Host.Command("set General ShowOdds false");
+            Kitchen.Overlay(overlay => !overlay.GetProperty("odds").GetBoolean(), "an overlay without odds");
+            Host.Command("set Interface UiScale 120");
+            Assert.Equal(120, ModUiSize.Of("CookingHub"));
+        }
+        finally
+        {
+            Host.Command("set General ShowOdds true");
+            Host.Command("set Interface UiScale 0");
+        }
+    }
+
+    [Fact]
+    public void LogToFileWritesWhatThePluginDoes()
+    {
+        var file = Path.Combine(Paths.BepInExRootPath, "cooking-hub.log");
+        Kitchen.Open(Ids.WoodStoveId);
+        try
+        {
+            Host.Command("set Diagnostics LogToFile true");
+            Kitchen.Press("add|" + Rice);
+        }
+        finally
+        {
+            Host.Command("set Diagnostics LogToFile false");
+        }
+
+        Assert.Contains(File.ReadLines(file), line => line.EndsWith($"add {Rice}: done -> Added Rice."));
+    }
+
+    [Fact]
+    public void TheSearchBoxTakesTheKeyboardAndGivesItBack()
+    {
+        var layer = ReduxUISystem.Instance.GetWebUILayer();
+        Host.Command("focus|1");
+        Kitchen.RunUntil(() => layer.IsKeyboardEnabled && ImeGuard.IsEnabled, "the keyboard claimed");
+        Host.Command("focus|0");
+        Kitchen.RunUntil(() => !layer.IsKeyboardEnabled && !ImeGuard.IsEnabled, "the keyboard given back");
+    }
+
+    private static List<string?> RecipeNames(string catalog) =>
+        System.Text.Json.JsonDocument.Parse(catalog).RootElement.GetProperty("recipes").EnumerateArray().Select(recipe => recipe.GetProperty("name").GetString()).ToList();
+}
