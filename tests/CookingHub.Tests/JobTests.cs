@@ -15,35 +15,35 @@ namespace CookingHub.Tests;
 
 public sealed class JobTests
 {
-    private static DemoKitchen Ids => Kitchen.Ids;
+    private static DemoKitchen Ids => GameDriver.Ids;
 
-    private static ExampleHost Host => Kitchen.Host;
+    private static ExampleHost Host => GameDriver.Host;
 
     [Fact]
     public void ThePageInstallsItselfAnswersReadyAndFollowsTheLanguage()
     {
-        Kitchen.Open(Ids.WoodStoveId);
+        GameDriver.Open(Ids.WoodStoveId);
         var from = Host.WebView.ScriptCount;
-        Kitchen.RunUntil(() => Host.WebView.ScriptsFrom(from).Any(script => script.StartsWith("window.__slcookinghub||")), "the page probe");
+        GameDriver.RunUntil(() => Host.WebView.ScriptsFrom(from).Any(script => script.StartsWith("window.__slcookinghub||")), "the page probe");
 
         // The page has no script yet, so it answers the probe; the plugin sends the embedded page.
         using var resource = new StreamReader(typeof(Plugin).Assembly.GetManifestResourceStream("CookingHub.page.js")!);
         var page = resource.ReadToEnd();
         Host.Post(PageCommand.Prefix + "noscript");
-        Kitchen.RunUntil(() => Host.WebView.ScriptsFrom(from).Contains(page), "the page script");
+        GameDriver.RunUntil(() => Host.WebView.ScriptsFrom(from).Contains(page), "the page script");
 
         // Once ready, the catalogue and the overlay come again, whatever was sent before.
         from = Host.WebView.ScriptCount;
         Host.Post(PageCommand.Prefix + "ready");
-        Kitchen.RunUntil(() => Kitchen.Calls("catalog", from).Count > 0 && Kitchen.Calls("cooking", from).Count > 0, "the catalogue and the overlay");
-        Assert.Contains("Tomato and Egg", RecipeNames(Kitchen.Calls("catalog", from)[^1]));
+        GameDriver.RunUntil(() => GameDriver.Calls("catalog", from).Count > 0 && GameDriver.Calls("cooking", from).Count > 0, "the catalogue and the overlay");
+        Assert.Contains("Tomato and Egg", RecipeNames(GameDriver.Calls("catalog", from)[^1]));
 
         try
         {
             from = Host.WebView.ScriptCount;
             Host.Command("lang zh");
-            Kitchen.RunUntil(() => Host.WebView.ScriptsFrom(from).Any(script => script.StartsWith(PageWords.Script(true))), "the Chinese words");
-            Kitchen.RunUntil(() => Kitchen.Calls("catalog", from).Any(json => RecipeNames(json).Contains("番茄炒蛋")), "the catalogue in Chinese");
+            GameDriver.RunUntil(() => Host.WebView.ScriptsFrom(from).Any(script => script.StartsWith(PageWords.Script(true))), "the Chinese words");
+            GameDriver.RunUntil(() => GameDriver.Calls("catalog", from).Any(json => RecipeNames(json).Contains("番茄炒蛋")), "the catalogue in Chinese");
         }
         finally
         {
@@ -54,8 +54,8 @@ public sealed class JobTests
     [Fact]
     public void TheCookingScreenShowsTheOverlayOfItsStove()
     {
-        Kitchen.Open(Ids.WoodStoveId);
-        var overlay = Kitchen.Overlay(overlay => overlay.GetProperty("show").GetBoolean()
+        GameDriver.Open(Ids.WoodStoveId);
+        var overlay = GameDriver.Overlay(overlay => overlay.GetProperty("show").GetBoolean()
             && overlay.GetProperty("stove").GetProperty("name").GetString() == "Wood stove", "the wood stove's overlay");
 
         // The pot's spoiled tomato and egg forecast Tomato and Egg, spoiled; the stock offers fresh and a seasoning.
@@ -68,108 +68,108 @@ public sealed class JobTests
         Assert.Equal(2, tomato.GetProperty("count").GetInt32());
 
         Host.Command("close");
-        Kitchen.Overlay(overlay => !overlay.GetProperty("show").GetBoolean(), "the overlay hidden");
+        GameDriver.Overlay(overlay => !overlay.GetProperty("show").GetBoolean(), "the overlay hidden");
     }
 
     [Fact]
     public void LoadEmptiesThePotAndFillsItForTheRecipeSpoilingFirst()
     {
-        Kitchen.Open(Ids.WoodStoveId);
+        GameDriver.Open(Ids.WoodStoveId);
 
-        Assert.Equal("The pot is filled for Rice Bowl.", Kitchen.Press("fill|" + RiceBowl));
+        Assert.Equal("The pot is filled for Rice Bowl.", GameDriver.Press("fill|" + RiceBowl));
 
         // Rice and the egg a day from spoiling; what the pot held went back to the bag.
-        Assert.Equal([Rice, Egg], Kitchen.Bag(Ids.WoodStoveId));
-        Assert.Contains(Kitchen.Items.GetItemDataList(Ids.WoodStoveId), item => item.ItemConfigId == Egg && item.TimeLeft < 24);
-        Assert.Contains(Tomato, Kitchen.Bag(Ids.RoleId));
+        Assert.Equal([Rice, Egg], GameDriver.Bag(Ids.WoodStoveId));
+        Assert.Contains(GameDriver.Items.GetItemDataList(Ids.WoodStoveId), item => item.ItemConfigId == Egg && item.TimeLeft < 24);
+        Assert.Contains(Tomato, GameDriver.Bag(Ids.RoleId));
     }
 
     [Fact]
     public void AddPutsOneFoodInThePot()
     {
-        Kitchen.Open(Ids.WoodStoveId);
+        GameDriver.Open(Ids.WoodStoveId);
 
-        Assert.Equal("Added Salt.", Kitchen.Press("add|" + Salt));
+        Assert.Equal("Added Salt.", GameDriver.Press("add|" + Salt));
 
-        Assert.Equal([Tomato, Egg, Salt], Kitchen.Bag(Ids.WoodStoveId));
-        Assert.Single(Kitchen.Bag(Ids.RoleId).Concat(Kitchen.Bag(Ids.ChestId)), item => item == Salt);
+        Assert.Equal([Tomato, Egg, Salt], GameDriver.Bag(Ids.WoodStoveId));
+        Assert.Single(GameDriver.Bag(Ids.RoleId).Concat(GameDriver.Bag(Ids.ChestId)), item => item == Salt);
     }
 
     [Fact]
     public void SwapTradesTheSpoiledFoodInThePotForFresh()
     {
-        Kitchen.Open(Ids.WoodStoveId);
+        GameDriver.Open(Ids.WoodStoveId);
 
-        Assert.Equal("Swapped the spoiled Tomato for fresh.", Kitchen.Press("swap|" + Tomato));
+        Assert.Equal("Swapped the spoiled Tomato for fresh.", GameDriver.Press("swap|" + Tomato));
 
         var now = GameCore.HotUpdate.Battle.Logic.Furniture.GetCompressorNowHours();
-        Assert.Equal([Tomato, Egg], Kitchen.Bag(Ids.WoodStoveId));
-        Assert.All(Kitchen.Items.GetItemDataList(Ids.WoodStoveId), item => Assert.True(item.StartTime + item.TimeLeft > now));
-        Assert.Contains(Kitchen.Items.GetItemDataList(Ids.RoleId), item => item.ItemConfigId == Tomato && item.StartTime + item.TimeLeft < now);
+        Assert.Equal([Tomato, Egg], GameDriver.Bag(Ids.WoodStoveId));
+        Assert.All(GameDriver.Items.GetItemDataList(Ids.WoodStoveId), item => Assert.True(item.StartTime + item.TimeLeft > now));
+        Assert.Contains(GameDriver.Items.GetItemDataList(Ids.RoleId), item => item.ItemConfigId == Tomato && item.StartTime + item.TimeLeft < now);
     }
 
     [Fact]
     public void RepeatLoadsWhatTheStoveCookedLastAndAsksToStartIt()
     {
-        Kitchen.Open(Ids.WoodStoveId);
-        Assert.Equal("Nothing has been cooked on this stove since the game started.", Kitchen.Press("repeat"));
-        Assert.Equal("The pot is filled for Tomato and Egg.", Kitchen.Press("fill|" + TomatoEgg));
+        GameDriver.Open(Ids.WoodStoveId);
+        Assert.Equal("Nothing has been cooked on this stove since the game started.", GameDriver.Press("repeat"));
+        Assert.Equal("The pot is filled for Tomato and Egg.", GameDriver.Press("fill|" + TomatoEgg));
 
         // The game's own start button; the plugin sees the stove cooking what it forecast.
         Host.Command("start");
-        Kitchen.Overlay(overlay => overlay.GetProperty("last").ValueKind == System.Text.Json.JsonValueKind.Number
+        GameDriver.Overlay(overlay => overlay.GetProperty("last").ValueKind == System.Text.Json.JsonValueKind.Number
             && overlay.GetProperty("last").GetInt32() == TomatoEgg, "the last dish recorded");
-        Kitchen.RunUntil(() => !Kitchen.Cooking(Ids.WoodStoveId).IsCooking, "the dish", speed: 20);
+        GameDriver.RunUntil(() => !GameDriver.Cooking(Ids.WoodStoveId).IsCooking, "the dish", speed: 20);
 
-        Assert.Equal("The pot is filled for Tomato and Egg. Starting it.", Kitchen.Press("repeat"));
-        Assert.Equal([Tomato, Egg], Kitchen.Bag(Ids.WoodStoveId));
-        Kitchen.Overlay(overlay => overlay.GetProperty("start").GetInt32() > 0, "a start token for the page");
+        Assert.Equal("The pot is filled for Tomato and Egg. Starting it.", GameDriver.Press("repeat"));
+        Assert.Equal([Tomato, Egg], GameDriver.Bag(Ids.WoodStoveId));
+        GameDriver.Overlay(overlay => overlay.GetProperty("start").GetInt32() > 0, "a start token for the page");
     }
 
     [Fact]
     public void TopUpFillsTheFreeFuelSlotsFromStorage()
     {
-        Kitchen.Open(Ids.WoodStoveId);
-        var slots = Kitchen.Cooking(Ids.WoodStoveId).GetFuelSlots().Count;
-        var free = Kitchen.Cooking(Ids.WoodStoveId).MaxFuelSlots - slots;
+        GameDriver.Open(Ids.WoodStoveId);
+        var slots = GameDriver.Cooking(Ids.WoodStoveId).GetFuelSlots().Count;
+        var free = GameDriver.Cooking(Ids.WoodStoveId).MaxFuelSlots - slots;
 
-        Assert.Equal($"Added {Math.Min(free, 3)} fuel.", Kitchen.Press("topup"));
+        Assert.Equal($"Added {Math.Min(free, 3)} fuel.", GameDriver.Press("topup"));
 
-        Assert.Equal(slots + Math.Min(free, 3), Kitchen.Cooking(Ids.WoodStoveId).GetFuelSlots().Count);
-        Assert.Equal(3 - Math.Min(free, 3), Kitchen.Bag(Ids.RoleId).Count(item => item == Firewood));
+        Assert.Equal(slots + Math.Min(free, 3), GameDriver.Cooking(Ids.WoodStoveId).GetFuelSlots().Count);
+        Assert.Equal(3 - Math.Min(free, 3), GameDriver.Bag(Ids.RoleId).Count(item => item == Firewood));
     }
 
     [Fact]
     public void AQueuedDishCooksOnAnIdleStoveByItself()
     {
-        Kitchen.Open(Ids.WoodStoveId);
-        Assert.Equal("Queued Vegetable Stew.", Kitchen.Press("queue|" + VegetableStew));
-        Assert.Equal("Removed Vegetable Stew from the queue.", Kitchen.Press("unqueue|" + VegetableStew));
-        Assert.Equal("Queued Vegetable Stew.", Kitchen.Press("queue|" + VegetableStew));
-        Kitchen.Overlay(overlay => overlay.GetProperty("queue").EnumerateArray().Select(id => id.GetInt32()).SequenceEqual([VegetableStew]), "the queue shown");
+        GameDriver.Open(Ids.WoodStoveId);
+        Assert.Equal("Queued Vegetable Stew.", GameDriver.Press("queue|" + VegetableStew));
+        Assert.Equal("Removed Vegetable Stew from the queue.", GameDriver.Press("unqueue|" + VegetableStew));
+        Assert.Equal("Queued Vegetable Stew.", GameDriver.Press("queue|" + VegetableStew));
+        GameDriver.Overlay(overlay => overlay.GetProperty("queue").EnumerateArray().Select(id => id.GetInt32()).SequenceEqual([VegetableStew]), "the queue shown");
 
         // The player closes the screen and takes the pot's food out; the idle stove starts the queued dish.
         Host.Command("close");
-        foreach (var item in Kitchen.Items.GetItemDataList(Ids.WoodStoveId))
+        foreach (var item in GameDriver.Items.GetItemDataList(Ids.WoodStoveId))
         {
-            Kitchen.Items.TryQuickMoveItem(item.InstanceId, Ids.WoodStoveId, Ids.RoleId, false, false);
+            GameDriver.Items.TryQuickMoveItem(item.InstanceId, Ids.WoodStoveId, Ids.RoleId, false, false);
         }
 
-        Kitchen.RunUntil(() => Kitchen.Cooking(Ids.WoodStoveId).IsCooking, "the stove to start");
-        Assert.Equal([VegetableStew], Kitchen.Cooking(Ids.WoodStoveId).Recipes);
-        Kitchen.RunUntil(() => Kitchen.Bag(Ids.WoodStoveId).SequenceEqual([100 + VegetableStew]), "the stew", speed: 20);
+        GameDriver.RunUntil(() => GameDriver.Cooking(Ids.WoodStoveId).IsCooking, "the stove to start");
+        Assert.Equal([VegetableStew], GameDriver.Cooking(Ids.WoodStoveId).Recipes);
+        GameDriver.RunUntil(() => GameDriver.Bag(Ids.WoodStoveId).SequenceEqual([100 + VegetableStew]), "the stew", speed: 20);
         Assert.Contains(Toasts.Shown, toast => toast.Text == "Started Vegetable Stew from the queue on Wood stove." && toast.Kind == ToastKind.Success);
     }
 
     [Fact]
     public void AFinishedDishIsPutAwayInTheStorageTaggedForIt()
     {
-        Kitchen.Open(null);
-        var dish = Kitchen.Items.Create(Ids.PowerStoveId, 100 + RiceBowl, 1);
+        GameDriver.Open(null);
+        var dish = GameDriver.Items.Create(Ids.PowerStoveId, 100 + RiceBowl, 1);
         try
         {
             Host.Command("set General PutDishesAway true");
-            Kitchen.RunUntil(() => dish.OwnerId == Ids.CabinetId, "the dish in the cabinet");
+            GameDriver.RunUntil(() => dish.OwnerId == Ids.CabinetId, "the dish in the cabinet");
             Assert.Contains(Toasts.Shown, toast => toast.Text == "Put Rice Bowl away in Dish cabinet.");
         }
         finally
@@ -181,11 +181,11 @@ public sealed class JobTests
     [Fact]
     public void SettingsApplyLiveThroughTheToolkit()
     {
-        Kitchen.Open(Ids.WoodStoveId);
+        GameDriver.Open(Ids.WoodStoveId);
         try
         {
             Host.Command("set General ShowOdds false");
-            Kitchen.Overlay(overlay => !overlay.GetProperty("odds").GetBoolean(), "an overlay without odds");
+            GameDriver.Overlay(overlay => !overlay.GetProperty("odds").GetBoolean(), "an overlay without odds");
             Host.Command("set Interface UiScale 120");
             Assert.Equal(120, ModUiSize.Of("CookingHub"));
         }
@@ -200,11 +200,11 @@ public sealed class JobTests
     public void LogToFileWritesWhatThePluginDoes()
     {
         var file = Path.Combine(Paths.BepInExRootPath, "cooking-hub.log");
-        Kitchen.Open(Ids.WoodStoveId);
+        GameDriver.Open(Ids.WoodStoveId);
         try
         {
             Host.Command("set Diagnostics LogToFile true");
-            Kitchen.Press("add|" + Rice);
+            GameDriver.Press("add|" + Rice);
         }
         finally
         {
@@ -219,9 +219,9 @@ public sealed class JobTests
     {
         var layer = ReduxUISystem.Instance.GetWebUILayer();
         Host.Command("focus|1");
-        Kitchen.RunUntil(() => layer.IsKeyboardEnabled && ImeGuard.IsEnabled, "the keyboard claimed");
+        GameDriver.RunUntil(() => layer.IsKeyboardEnabled && ImeGuard.IsEnabled, "the keyboard claimed");
         Host.Command("focus|0");
-        Kitchen.RunUntil(() => !layer.IsKeyboardEnabled && !ImeGuard.IsEnabled, "the keyboard given back");
+        GameDriver.RunUntil(() => !layer.IsKeyboardEnabled && !ImeGuard.IsEnabled, "the keyboard given back");
     }
 
     private static List<string?> RecipeNames(string catalog) =>

@@ -12,7 +12,7 @@ using GameCore.HotUpdate.ReduxUI;
 
 namespace CookingHub.Tests;
 
-internal static class Kitchen
+internal static class GameDriver
 {
     public static readonly ExampleHost Host = ExampleHost.Start(Directory.CreateTempSubdirectory("cookinghub").FullName);
 
