@@ -141,7 +141,7 @@ namespace BepInEx.Configuration
                 return (ConfigEntry<T>)existing;
             }
 
-            var entry = new ConfigEntry<T>(section, key, defaultValue, configDescription);
+            var entry = new ConfigEntry<T>(defaultValue, configDescription);
             _entries[(section, key)] = entry;
             return entry;
         }
@@ -151,12 +151,8 @@ namespace BepInEx.Configuration
     }
 
     /// <summary>One setting, whatever its type.</summary>
-    public abstract class ConfigEntryBase(string section, string key, ConfigDescription? description)
+    public abstract class ConfigEntryBase(ConfigDescription? description)
     {
-        public string Section { get; } = section;
-
-        public string Key { get; } = key;
-
         public ConfigDescription? Description { get; } = description;
 
         public abstract object BoxedValue { get; set; }
@@ -180,8 +176,8 @@ namespace BepInEx.Configuration
     {
         private T _value;
 
-        public ConfigEntry(string section, string key, T defaultValue, ConfigDescription? description)
-            : base(section, key, description)
+        public ConfigEntry(T defaultValue, ConfigDescription? description)
+            : base(description)
         {
             _value = defaultValue;
         }

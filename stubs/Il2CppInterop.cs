@@ -54,7 +54,7 @@ namespace Il2CppInterop.Runtime
     {
         private static readonly ConcurrentDictionary<System.Type, Il2CppSystem.Type> Types = new();
 
-        public static Il2CppSystem.Type Of<T>() => Types.GetOrAdd(typeof(T), type => new Il2CppSystem.Type(type.FullName ?? type.Name));
+        public static Il2CppSystem.Type Of<T>() => Types.GetOrAdd(typeof(T), _ => new Il2CppSystem.Type());
     }
 
     /// <summary>The native class handle of a managed class: none, without a runtime.</summary>
@@ -80,12 +80,6 @@ namespace Il2CppSystem
     /// <summary>A runtime type; one per class, so equal classes compare equal.</summary>
     public sealed class Type : Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase
     {
-        public Type(string fullName)
-        {
-            FullName = fullName;
-        }
-
-        public string FullName { get; }
     }
 }
 
@@ -105,8 +99,6 @@ namespace Il2CppSystem.Collections.Generic
         }
 
         public void Add(T item) => _items.Add(item);
-
-        public bool Remove(T item) => _items.Remove(item);
 
         public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
 
@@ -128,8 +120,6 @@ namespace Il2CppSystem.Collections.Generic
         public IEnumerable<TKey> Keys => _items.Keys;
 
         public IEnumerable<TValue> Values => _items.Values;
-
-        public int Count => _items.Count;
 
         public bool TryGetValue(TKey key, out TValue value) => _items.TryGetValue(key, out value!);
 

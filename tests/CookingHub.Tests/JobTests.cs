@@ -13,6 +13,7 @@ using static CookingHub.Example.DemoKitchen;
 
 namespace CookingHub.Tests;
 
+[Collection("game")]
 public sealed class JobTests
 {
     private static DemoKitchen Ids => GameDriver.Ids;
@@ -184,14 +185,17 @@ public sealed class JobTests
         GameDriver.Open(Ids.WoodStoveId);
         try
         {
-            Host.Command("set General ShowOdds false");
-            GameDriver.Overlay(overlay => !overlay.GetProperty("odds").GetBoolean(), "an overlay without odds");
+            // The not-learned recipes join the book: the salad, never shown to this cook.
+            Host.Command("set General ShowUnlearnedRecipes true");
+            GameDriver.Overlay(overlay => overlay.GetProperty("unlearned").GetBoolean() && overlay.GetProperty("book").EnumerateArray()
+                .Any(row => row.ValueKind == System.Text.Json.JsonValueKind.Object && row.GetProperty("id").GetInt32() == CabbageSalad
+                    && row.GetProperty("unlearned").GetBoolean()), "the not-learned salad in the book");
             Host.Command("set Interface UiScale 120");
             Assert.Equal(120, ModUiSize.Of("CookingHub"));
         }
         finally
         {
-            Host.Command("set General ShowOdds true");
+            Host.Command("set General ShowUnlearnedRecipes false");
             Host.Command("set Interface UiScale 0");
         }
     }
