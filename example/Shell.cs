@@ -88,7 +88,7 @@ public sealed class Shell(ExampleHost host, int port) : IDisposable
         switch (request.HttpMethod, request.Url!.AbsolutePath)
         {
             case ("GET", "/"):
-                Send(context, "text/html", Page.Replace("'START'", JsonSerializer.Serialize(ReduxUISystem.StartMessage).Replace('"', '\'')));
+                Send(context, "text/html", Page.Replace("START", ReduxUISystem.StartMessage));
                 break;
             case ("GET", "/scripts"):
                 var from = int.TryParse(request.QueryString["from"], out var index) ? index : -1;
