@@ -923,7 +923,7 @@ internal sealed partial class GameCooking : ICookGame, IKitchenWatch, IDishGame
         if (pointer != _uiPointer)
         {
             _uiPointer = pointer;
-            _ui = pointer == 0 ? null : GameSingleton.Existing<ReduxUISystem>();
+            _ui = GameSingleton.Existing<ReduxUISystem>();
         }
 
         return _ui;

@@ -24,6 +24,6 @@ internal static class GameLanguage
             _settings = GameSingleton.Existing<SettingManager>();
         }
 
-        return pointer != 0 && _settings?.IsChinese == true;
+        return _settings?.IsChinese == true;
     }
 }
