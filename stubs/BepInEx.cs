@@ -164,8 +164,16 @@ namespace BepInEx.Configuration
         public void SetSerializedValue(string text)
         {
             var type = BoxedValue.GetType();
-            BoxedValue = type == typeof(bool) ? bool.Parse(text)
-                : Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+            try
+            {
+                BoxedValue = type == typeof(bool) ? bool.Parse(text)
+                    : Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (Exception ex) when (ex is FormatException or OverflowException)
+            {
+                // Text that does not read as the setting's type is refused; the value stays.
+                Console.WriteLine($"[Warning:BepInEx] '{text}' is not a valid {type.Name}; the setting keeps {BoxedValue}");
+            }
         }
 
         protected void OnSettingChanged() => SettingChanged?.Invoke(this, EventArgs.Empty);

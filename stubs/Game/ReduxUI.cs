@@ -51,7 +51,11 @@ namespace GameCore.HotUpdate.ReduxUI
 
         public bool IsKeyboardEnabled { get; private set; }
 
-        public void SetKeyboardEnabled(bool enabled) => IsKeyboardEnabled = enabled;
+        public void SetKeyboardEnabled(bool enabled)
+        {
+            IsKeyboardEnabled = enabled;
+            Console.WriteLine($"[keyboard] the web UI layer's keyboard is {(enabled ? "on" : "off")}");
+        }
     }
 
     /// <summary>The cooking screen, as a UI type.</summary>
