@@ -1,8 +1,8 @@
 /*
  * The small kitchen the example plays in, laid into the game stand-in the way the game's own save
  * would: the config tables (foods, dishes, food types, recipes, stoves, cooking levels, global
- * settings, texts in two languages), the role with its cooking record, the furniture on the home
- * map, and the food in the bags.
+ * settings, texts in two languages, web icon names), the role with its cooking record, the
+ * furniture on the home map, and the food in the bags.
  */
 using GameCore.HotUpdate;
 using GameCore.HotUpdate.Battle.Logic;
@@ -113,7 +113,8 @@ public sealed record DemoKitchen(long RoleId, long WoodStoveId, long PowerStoveI
         config._Config_Item_Dict[id] = new Config_Item
         {
             ID = id, Category = category, SubCategory = type, CanCook = canCook, Life = life, ItemName = $"item_{id}",
-            ItemName_Local = en, Burnable = burnable, ValueDisplay1 = satiety, ValueDisplay2 = satiety / 2f,
+            ItemName_Local = en, WebIcon = en.ToLowerInvariant().Replace(' ', '_'), Burnable = burnable,
+            ValueDisplay1 = satiety, ValueDisplay2 = satiety / 2f,
         };
         Text(config, $"item_{id}", en, zh);
     }

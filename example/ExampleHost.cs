@@ -1,8 +1,9 @@
 /*
  * The host's part around the plugin: what BepInEx does at start (the Toolkit marked installed, the
- * loader's folders, the plugin created and loaded) and what the game does every frame (the page's
- * messages handed to the web view, the world's clock, every component's Update). It also answers
- * the player's console commands and prints the statuses the plugin shows on its page.
+ * loader's folders and the game's shipped web folder, the plugin created and loaded) and what the
+ * game does every frame (the page's messages handed to the web view, the world's clock, every
+ * component's Update). It also answers the player's console commands and prints the statuses the
+ * plugin shows on its page.
  */
 using System.Collections.Concurrent;
 using System.Text;
@@ -32,7 +33,7 @@ public sealed partial class ExampleHost
         // As BepInEx: the Toolkit is installed, the folders are set, the plugin loads.
         IL2CPPChainloader.Instance.Plugins[ToolkitGuid] = new PluginInfo(ToolkitGuid, "0.11.0");
         Paths.BepInExRootPath = Directory.CreateDirectory(Path.Combine(root, "BepInEx")).FullName;
-        Application.streamingAssetsPath = Directory.CreateDirectory(Path.Combine(root, "StreamingAssets")).FullName;
+        Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         Plugin = new Plugin();
         Plugin.Load();
 

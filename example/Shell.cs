@@ -2,16 +2,18 @@
  * The web view's shell page, served on 127.0.0.1: it stands where the game's web UI would. It
  * defines window.vuplex.postMessage (each message comes back here and enters the web view), runs
  * the scripts the web view was given in order, each in its own try/catch, and holds the game's own
- * start button. A page that connects starts from the scripts queued after it did.
+ * start button. A page that connects starts from the scripts queued after it did. The icons its
+ * images name are served from the game's web folder.
  */
 using System.Net;
 using System.Text;
 using System.Text.Json;
 using GameCore.HotUpdate.ReduxUI;
+using UnityEngine;
 
 namespace CookingHub.Example;
 
-/// <summary>Serves the shell page, the web view's scripts and the page's messages.</summary>
+/// <summary>Serves the shell page, the web view's scripts, the page's messages and the web folder's icons.</summary>
 public sealed class Shell(ExampleHost host, int port) : IDisposable
 {
     private const string Page = """
@@ -103,10 +105,21 @@ public sealed class Shell(ExampleHost host, int port) : IDisposable
                 }
 
                 break;
+            case ("GET", var path) when path.EndsWith(".png") && WebFile(path) is { } file:
+                context.Response.ContentType = "image/png";
+                context.Response.OutputStream.Write(File.ReadAllBytes(file));
+                break;
             default:
                 context.Response.StatusCode = 404;
                 break;
         }
+    }
+
+    /// <summary>A file of the game's web folder, as the page's relative paths name it, or null.</summary>
+    private static string? WebFile(string path)
+    {
+        var file = Path.Combine(Application.streamingAssetsPath, "WebUI", Uri.UnescapeDataString(path).TrimStart('/'));
+        return File.Exists(file) ? file : null;
     }
 
     private static void Send(HttpListenerContext context, string type, string text)

@@ -68,6 +68,10 @@ public sealed class JobTests
         var tomato = overlay.GetProperty("pantry").EnumerateArray().Single(shelf => shelf.GetProperty("item").GetInt32() == Tomato);
         Assert.Equal(2, tomato.GetProperty("count").GetInt32());
 
+        // The catalogue names each food's icon by its path in the game's web folder.
+        var items = System.Text.Json.JsonDocument.Parse(GameDriver.Calls("catalog")[^1]).RootElement.GetProperty("items").EnumerateArray();
+        Assert.Equal("Res/item/tomato.png", items.Single(item => item.GetProperty("id").GetInt32() == Tomato).GetProperty("icon").GetString());
+
         Host.Command("close");
         GameDriver.Overlay(overlay => !overlay.GetProperty("show").GetBoolean(), "the overlay hidden");
     }
