@@ -88,13 +88,15 @@ public sealed record DemoKitchen(long RoleId, long WoodStoveId, long PowerStoveI
             items.Clear(owner);
         }
 
-        // The bag: a seasoning, an egg short of a day, firewood; the chest: the rest, fresh.
+        // The bag: a seasoning, an egg short of a day, firewood; the chest: the rest, fresh, the
+        // tomatoes in one stack.
         items.Create(RoleId, Rice, 1);
         items.Create(RoleId, Pork, 1);
         items.Create(RoleId, Egg, 1, hoursLeft: 10);
         items.Create(RoleId, Salt, 1);
         items.Create(RoleId, Firewood, 3);
-        foreach (var food in new[] { Tomato, Tomato, Egg, Cabbage, Cabbage, Rice, Pork, Salt })
+        items.Create(ChestId, Tomato, 2);
+        foreach (var food in new[] { Egg, Cabbage, Cabbage, Rice, Pork, Salt })
         {
             items.Create(ChestId, food, 1);
         }

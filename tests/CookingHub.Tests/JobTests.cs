@@ -7,6 +7,7 @@ using BepInEx;
 using CookingHub.Core;
 using CookingHub.Example;
 using ExiledToolkit;
+using GameCore.HotUpdate.Battle.Logic;
 using GameCore.HotUpdate.ReduxUI;
 using GameCore.Scripts;
 using static CookingHub.Example.DemoKitchen;
@@ -87,6 +88,21 @@ public sealed class JobTests
         Assert.Equal([Rice, Egg], GameDriver.Bag(Ids.WoodStoveId));
         Assert.Contains(GameDriver.Items.GetItemDataList(Ids.WoodStoveId), item => item.ItemConfigId == Egg && item.TimeLeft < 24);
         Assert.Contains(Tomato, GameDriver.Bag(Ids.RoleId));
+    }
+
+    [Fact]
+    public void LoadTakesOneUnitOffAStackAndEmptyingPutsItBack()
+    {
+        GameDriver.Open(Ids.WoodStoveId);
+
+        Assert.Equal("The pot is filled for Tomato and Egg.", GameDriver.Press("fill|" + TomatoEgg));
+
+        // One of the chest's two tomatoes went in, the other stayed; emptying the pot brings it back.
+        var pot = GameDriver.Items.GetItemDataList(Ids.WoodStoveId);
+        Assert.Contains(pot, item => item.ItemConfigId == Tomato && item.ItemCount == 1 && item.StartTime + item.TimeLeft > Furniture.GetCompressorNowHours());
+        Assert.Equal([Tomato], GameDriver.Bag(Ids.ChestId).Where(item => item == Tomato));
+        Assert.Equal("The pot is filled for Rice Bowl.", GameDriver.Press("fill|" + RiceBowl));
+        Assert.Equal([Tomato, Tomato], GameDriver.Bag(Ids.ChestId).Where(item => item == Tomato));
     }
 
     [Fact]
