@@ -1154,11 +1154,11 @@ internal sealed partial class GameCooking : ICookGame, IKitchenWatch, IDishGame
         // The cooking time runs at the stove's own speed.
         stove.OnCookingStart(new CookingStartData
         {
-            RecipeIds = requested,
+            RecipeIds = accepted!,
             CookDuration = recipe.CookTime / (cook.SpeedRate > 0 ? cook.SpeedRate : 1),
         });
-        // The whole requested list is sent, not only the accepted ids, and success is read back
-        // from the cooking flag afterwards.
+        // Only the accepted ids are sent, and success is read back from the cooking flag
+        // afterwards.
         return cooking.IsCooking;
     });
 

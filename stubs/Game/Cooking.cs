@@ -33,31 +33,28 @@ namespace GameCore.HotUpdate.Battle.Logic
             }
         }
 
-        /// <summary>The ids whose food the bag holds.</summary>
+        /// <summary>The ids, in the order asked, whose food the bag holds once the ones before them took theirs.</summary>
         public Il2CppSystem.Collections.Generic.List<int> ValidateClientRecipeIds(
             Il2CppSystem.Collections.Generic.List<int> recipeIds, Il2CppSystem.Collections.Generic.List<ItemData> bag, Config_FurnitureCook cook)
         {
             var valid = new Il2CppSystem.Collections.Generic.List<int>();
-            foreach (var id in recipeIds)
+            foreach (var id in Recipes.Covered(recipeIds, bag, cook))
             {
-                if (Recipes.Covered(new[] { id }, bag, cook).Count > 0)
-                {
-                    valid.Add(id);
-                }
+                valid.Add(id);
             }
 
             return valid;
         }
 
-        /// <summary>Starts the pot on the recipes its food covers, in the order asked, for the time asked.</summary>
+        /// <summary>Starts the pot on the recipes it is given, which the caller has validated, for the time asked.</summary>
         public void OnCookingStart(CookingStartData data)
         {
-            if (GetAgentComponent<CookingComponent>() is not { IsCooking: false } cooking || cooking.Row is not { } cook)
+            if (GetAgentComponent<CookingComponent>() is not { IsCooking: false } cooking || cooking.Row is null)
             {
                 return;
             }
 
-            var started = Recipes.Covered(data.RecipeIds, BattleLogicWorld.Instance._ItemManager.GetItemDataList(InstanceId), cook);
+            var started = data.RecipeIds.ToList();
             if (started.Count > 0)
             {
                 cooking.Start(started, data.CookDuration);

@@ -183,6 +183,22 @@ public sealed class JobTests
     }
 
     [Fact]
+    public void AQueuedDishStartsWithoutTheRestOfItsFamily()
+    {
+        // Rice Bowl's ids to try name Fine Rice Bowl too; the pot holds food for one bowl.
+        GameDriver.Open(Ids.WoodStoveId);
+        Assert.Equal("Queued Rice Bowl.", GameDriver.Press("queue|" + RiceBowl));
+        Host.Command("close");
+        foreach (var item in GameDriver.Items.GetItemDataList(Ids.WoodStoveId))
+        {
+            GameDriver.Items.TryQuickMoveItem(item.InstanceId, Ids.WoodStoveId, Ids.RoleId, false, false);
+        }
+
+        GameDriver.RunUntil(() => GameDriver.Cooking(Ids.WoodStoveId).IsCooking, "the stove to start");
+        Assert.Equal([RiceBowl], GameDriver.Cooking(Ids.WoodStoveId).Recipes);
+    }
+
+    [Fact]
     public void AFinishedDishIsPutAwayInTheStorageTaggedForIt()
     {
         GameDriver.Open(null);
