@@ -49,15 +49,9 @@ namespace GameCore.HotUpdate.Battle.Logic
         /// <summary>Starts the pot on the recipes it is given, which the caller has validated, for the time asked.</summary>
         public void OnCookingStart(CookingStartData data)
         {
-            if (GetAgentComponent<CookingComponent>() is not { IsCooking: false } cooking || cooking.Row is null)
+            if (GetAgentComponent<CookingComponent>() is { IsCooking: false } cooking && data.RecipeIds.Count > 0)
             {
-                return;
-            }
-
-            var started = data.RecipeIds.ToList();
-            if (started.Count > 0)
-            {
-                cooking.Start(started, data.CookDuration);
+                cooking.Start(data.RecipeIds.ToList(), data.CookDuration);
             }
         }
 

@@ -66,6 +66,15 @@ internal static class GameDriver
 
     public static CookingComponent Cooking(long stoveId) => BattleLogicWorld.Instance._AgentManager.GetAgent(stoveId)!.GetAgentComponent<CookingComponent>()!;
 
+    /// <summary>Takes everything out of a stove's pot into the role's bag, as the player would.</summary>
+    public static void EmptyPot(long stoveId)
+    {
+        foreach (var item in Items.GetItemDataList(stoveId))
+        {
+            Items.TryQuickMoveItem(item.InstanceId, stoveId, Ids.RoleId, false, false);
+        }
+    }
+
     /// <summary>The item ids an owner holds, a unit each.</summary>
     public static List<int> Bag(long ownerId) =>
         Items.GetItemDataList(ownerId).SelectMany(item => Enumerable.Repeat(item.ItemConfigId, item.ItemCount)).Order().ToList();

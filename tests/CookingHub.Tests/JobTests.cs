@@ -171,10 +171,7 @@ public sealed class JobTests
 
         // The player closes the screen and takes the pot's food out; the idle stove starts the queued dish.
         Host.Command("close");
-        foreach (var item in GameDriver.Items.GetItemDataList(Ids.WoodStoveId))
-        {
-            GameDriver.Items.TryQuickMoveItem(item.InstanceId, Ids.WoodStoveId, Ids.RoleId, false, false);
-        }
+        GameDriver.EmptyPot(Ids.WoodStoveId);
 
         GameDriver.RunUntil(() => GameDriver.Cooking(Ids.WoodStoveId).IsCooking, "the stove to start");
         Assert.Equal([VegetableStew], GameDriver.Cooking(Ids.WoodStoveId).Recipes);
@@ -189,10 +186,7 @@ public sealed class JobTests
         GameDriver.Open(Ids.WoodStoveId);
         Assert.Equal("Queued Rice Bowl.", GameDriver.Press("queue|" + RiceBowl));
         Host.Command("close");
-        foreach (var item in GameDriver.Items.GetItemDataList(Ids.WoodStoveId))
-        {
-            GameDriver.Items.TryQuickMoveItem(item.InstanceId, Ids.WoodStoveId, Ids.RoleId, false, false);
-        }
+        GameDriver.EmptyPot(Ids.WoodStoveId);
 
         GameDriver.RunUntil(() => GameDriver.Cooking(Ids.WoodStoveId).IsCooking, "the stove to start");
         Assert.Equal([RiceBowl], GameDriver.Cooking(Ids.WoodStoveId).Recipes);
