@@ -27,9 +27,9 @@ public static class CookRun
         var reached = Reach(game, isChinese);
         return reached switch
         {
-            CookRun.Reached.Open r => Fill(game, r.Kitchen, r.Stove, recipeId, isSpoilingFirst, isChinese, queue ?? CookQueue.Empty),
-            CookRun.Reached.Refused x => x.Pressed,
-            _ => throw new System.InvalidOperationException("unknown reach"),
+            Reached.Open open => Fill(game, open.Kitchen, open.Stove, recipeId, isSpoilingFirst, isChinese, queue ?? CookQueue.Empty),
+            Reached.Refused refused => refused.Pressed,
+            _ => throw new InvalidOperationException("unknown reach"),
         };
     }
 
@@ -39,9 +39,9 @@ public static class CookRun
         var reached = Reach(game, isChinese);
         return reached switch
         {
-            CookRun.Reached.Open r => Add(game, r.Kitchen, r.Stove, itemId, isChinese),
-            CookRun.Reached.Refused x => x.Pressed,
-            _ => throw new System.InvalidOperationException("unknown reach"),
+            Reached.Open open => Add(game, open.Kitchen, open.Stove, itemId, isChinese),
+            Reached.Refused refused => refused.Pressed,
+            _ => throw new InvalidOperationException("unknown reach"),
         };
     }
 
@@ -58,9 +58,9 @@ public static class CookRun
         Stove stove;
         switch (reached)
         {
-            case CookRun.Reached.Open r: kitchen = r.Kitchen; stove = r.Stove; break;
-            case CookRun.Reached.Refused x: return x.Pressed;
-            default: throw new System.InvalidOperationException("unknown reach");
+            case Reached.Open open: kitchen = open.Kitchen; stove = open.Stove; break;
+            case Reached.Refused refused: return refused.Pressed;
+            default: throw new InvalidOperationException("unknown reach");
         }
 
         // Reach runs first here because the remembered recipe depends on the stove reached. For
@@ -81,7 +81,7 @@ public static class CookRun
         {
             CookRead.Ready { Kitchen: { Stove: { } stove } } => TopUp(game, stove, isChinese),
             CookRead.Ready => No(Texts.NoStove, isChinese),
-            CookRead.NotReady r => new Pressed(false, Texts.NotReady.Say(isChinese, r.Reason)),
+            CookRead.NotReady notReady => new Pressed(false, Texts.NotReady.Say(isChinese, notReady.Reason)),
             _ => No(Texts.NoGame, isChinese),
         };
     }
@@ -92,9 +92,9 @@ public static class CookRun
         var reached = Reach(game, isChinese);
         return reached switch
         {
-            CookRun.Reached.Open r => SwapOut(game, r.Kitchen, r.Stove, itemId, isChinese),
-            CookRun.Reached.Refused x => x.Pressed,
-            _ => throw new System.InvalidOperationException("unknown reach"),
+            Reached.Open open => SwapOut(game, open.Kitchen, open.Stove, itemId, isChinese),
+            Reached.Refused refused => refused.Pressed,
+            _ => throw new InvalidOperationException("unknown reach"),
         };
     }
 
@@ -160,11 +160,11 @@ public static class CookRun
         // The pot is read again; one that is not empty now is refused, never assumed empty.
         return Reach(game, isChinese) switch
         {
-            CookRun.Reached.Open r when r.Stove is { Pot: { Count: 0 } } =>
-                FillEmpty(game, r.Kitchen, r.Stove, recipe, isSpoilingFirst, isChinese, queue),
-            CookRun.Reached.Open => No(Texts.EmptyRefused, isChinese),
-            CookRun.Reached.Refused x => x.Pressed,
-            _ => throw new System.InvalidOperationException("unknown reach"),
+            Reached.Open open when open.Stove is { Pot: { Count: 0 } } =>
+                FillEmpty(game, open.Kitchen, open.Stove, recipe, isSpoilingFirst, isChinese, queue),
+            Reached.Open => No(Texts.EmptyRefused, isChinese),
+            Reached.Refused refused => refused.Pressed,
+            _ => throw new InvalidOperationException("unknown reach"),
         };
     }
 
@@ -217,7 +217,7 @@ public static class CookRun
     /// <summary>Whether the pot can take the batch without being emptied first.</summary>
     public static bool KeepsPot(Kitchen kitchen, Stove stove, int slots) =>
         kitchen.IsMultiPot && stove.Forecasts.Count > 0 &&
-        stove.Forecasts.All(forecast => forecast.RecipeId != 100) && stove.Room >= slots;
+        stove.Forecasts.All(forecast => forecast.RecipeId != Recipe.DarkFood) && stove.Room >= slots;
 
     /// <summary>One slot per take, or its units when the stove counts by unit or the item is used by use.</summary>
     public static int Slots(Stove stove, IReadOnlyList<Take> takes) =>
@@ -354,9 +354,9 @@ public static class CookRun
         // Read again because both the pot and the kitchen stock have changed.
         return Reach(game, isChinese) switch
         {
-            CookRun.Reached.Open r => SwapIn(game, r.Kitchen, r.Stove, itemId, count, isChinese),
-            CookRun.Reached.Refused x => x.Pressed,
-            _ => throw new System.InvalidOperationException("unknown reach"),
+            Reached.Open open => SwapIn(game, open.Kitchen, open.Stove, itemId, count, isChinese),
+            Reached.Refused refused => refused.Pressed,
+            _ => throw new InvalidOperationException("unknown reach"),
         };
     }
 
@@ -446,7 +446,7 @@ public static class CookRun
                 break;
             }
 
-            var units = System.Math.Min(stack.Count, want - covered);
+            var units = Math.Min(stack.Count, want - covered);
             // A Take records the stack's full Count next to the units to move, and IsByUse for
             // slot counting.
             takes.Add(new Take(stack.InstanceId, stack.OwnerId, stack.ItemId, stack.Count, units, stack.IsByUse));
@@ -492,18 +492,18 @@ public static class CookRun
         public sealed record Refused(Pressed Pressed) : Reached;
     }
 
-    private static CookRun.Reached Reach(ICookGame game, bool isChinese)
+    private static Reached Reach(ICookGame game, bool isChinese)
     {
         // Arms match top to bottom: an idle stove is reached, a cooking stove gives Cooking, Ready
         // without a stove gives NoStove, NotReady passes its reason on, and anything else gives
         // NoGame.
         return game.Read() switch
         {
-            CookRead.Ready { Kitchen: { Stove: { IsCooking: false } stove } kitchen } => new CookRun.Reached.Open(kitchen, stove),
-            CookRead.Ready { Kitchen: { Stove: { IsCooking: true } } } => new CookRun.Reached.Refused(No(Texts.Cooking, isChinese)),
-            CookRead.Ready => new CookRun.Reached.Refused(No(Texts.NoStove, isChinese)),
-            CookRead.NotReady r => new CookRun.Reached.Refused(new Pressed(false, Texts.NotReady.Say(isChinese, r.Reason))),
-            _ => new CookRun.Reached.Refused(No(Texts.NoGame, isChinese)),
+            CookRead.Ready { Kitchen: { Stove: { IsCooking: false } stove } kitchen } => new Reached.Open(kitchen, stove),
+            CookRead.Ready { Kitchen: { Stove: { IsCooking: true } } } => new Reached.Refused(No(Texts.Cooking, isChinese)),
+            CookRead.Ready => new Reached.Refused(No(Texts.NoStove, isChinese)),
+            CookRead.NotReady notReady => new Reached.Refused(new Pressed(false, Texts.NotReady.Say(isChinese, notReady.Reason))),
+            _ => new Reached.Refused(No(Texts.NoGame, isChinese)),
         };
     }
 
