@@ -36,8 +36,8 @@ public static class CatalogView
             json.WriteString("name", item.Name);
             json.WriteString("icon", item.Icon);
             json.WriteNumber("type", item.Type);
-            // season is true exactly when the item's type is 8.
-            json.WriteBoolean("season", item.Type == 8);
+            // season is true exactly when the item's type is FoodType.Seasonings.
+            json.WriteBoolean("season", item.Type == FoodType.Seasonings);
             // Left out when the item has none.
             if (item.Gives is not null)
             {

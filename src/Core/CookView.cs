@@ -28,7 +28,6 @@ public static class CookView
         var advice = Advice.For(kitchen, stove);
         var station = extras ?? StationExtras.None;
         var fresh = new FreshFood(kitchen.Book, kitchen.Stock);
-        var roll = kitchen.Book.Rules;
         json.WriteBoolean("show", true);
         json.WriteBoolean("odds", isShowingOdds);
         json.WriteBoolean("unlearned", isShowingUnlearned);
@@ -38,7 +37,7 @@ public static class CookView
         json.WriteNumber("level", kitchen.Level);
         // floor comes from the cookbook's rules at the kitchen's level, so it is one value for
         // every row.
-        json.WriteNumber("floor", roll.Floor(kitchen.Level));
+        json.WriteNumber("floor", kitchen.Book.Rules.Floor(kitchen.Level));
 
         WriteStation(json, kitchen, stove);
 
@@ -61,8 +60,8 @@ public static class CookView
         WriteIds(json, "queue", station.Queue);
         // queueCovered holds one boolean per queue entry, in queue order.
         WriteQueueCovered(json, stove, station);
-        // The queue counts as full at twenty entries or more.
-        json.WriteBoolean("queueFull", station.Queue.Count >= 20);
+        // The queue counts as full at CookQueue.Limit entries or more.
+        json.WriteBoolean("queueFull", station.Queue.Count >= CookQueue.Limit);
         // addsDish asks CookRun.KeepsPot with a count of one.
         json.WriteBoolean("addsDish", CookRun.KeepsPot(kitchen, stove, 1));
 
@@ -89,7 +88,7 @@ public static class CookView
         {
             json.WriteStartObject();
             // Any nudge kind other than Season is written as swap.
-            json.WriteString("kind", String.Equals(nudge.Kind, NudgeKind.Season) ? "season" : "swap");
+            json.WriteString("kind", nudge.Kind == NudgeKind.Season ? "season" : "swap");
             json.WriteNumber("item", nudge.ItemId);
             // gain is a whole percent through Percent, e.g. 0.125 becomes 13.
             if (nudge.PerfectGain is { } gain) json.WriteNumber("gain", Percent(gain));
@@ -106,10 +105,10 @@ public static class CookView
 
     private static void WriteStation(Utf8JsonWriter json, Kitchen kitchen, Stove stove)
     {
-        // Cook time uses the first forecast whose recipe id isn't 100. With no such forecast, or
-        // with an id the book lacks, cookSecs is null.
-        var forecast = stove.Forecasts.FirstOrDefault(forecast => forecast.RecipeId != 100);
-        Recipe? line = forecast is not null && kitchen.Book.Recipes.TryGetValue(forecast.RecipeId, out var found)
+        // Cook time uses the first forecast whose recipe id isn't Recipe.DarkFood. With no such
+        // forecast, or with an id the book lacks, cookSecs is null.
+        var forecast = stove.Forecasts.FirstOrDefault(forecast => forecast.RecipeId != Recipe.DarkFood);
+        Recipe? recipe = forecast is not null && kitchen.Book.Recipes.TryGetValue(forecast.RecipeId, out var found)
             ? found : null;
         json.WriteStartObject("stove");
         json.WriteString("name", stove.Name);
@@ -118,7 +117,7 @@ public static class CookView
         json.WriteNumber("bonus", stove.QualityBonus);
         json.WriteBoolean("hotPot", stove.IsHotPot);
         // Math.Round without a mode rounds halves to even, so 90.5 seconds is written as 90.
-        if (line is not null) json.WriteNumber("cookSecs", Math.Round(stove.CookSeconds(line)));
+        if (recipe is not null) json.WriteNumber("cookSecs", Math.Round(stove.CookSeconds(recipe)));
         else json.WriteNull("cookSecs");
         if (stove.Fuel is { } fuel)
         {

@@ -70,7 +70,7 @@ public static class DishStore
     public static DishNote Note(Stored stored, bool isQueued, bool isChinese)
     {
         var note = Describe(stored, isChinese);
-        if (stored is Stored.Stays && isQueued) note += Texts.DishStaysQueue.Say(isChinese, 30);
+        if (stored is Stored.Stays && isQueued) note += Texts.DishStaysQueue.Say(isChinese, DishRetry.WaitSeconds);
         // The note is a warning exactly when the dish stayed.
         return new DishNote(note, stored is Stored.Stays);
     }

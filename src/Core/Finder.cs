@@ -88,9 +88,9 @@ public static class Finder
         .Select(group => (group.Key, group.Count()))
         .ToList();
 
-    /// <summary>Every recipe with ingredients, even the ones locked for this level, except recipe 100.</summary>
+    /// <summary>Every recipe with ingredients, even the ones locked for this level, except Recipe.DarkFood.</summary>
     private static IEnumerable<Recipe> Cookable(Kitchen kitchen) =>
-        kitchen.Book.Recipes.Values.Where(recipe => recipe.Id != 100 && (recipe.IsExact || recipe.Tags.Count > 0));
+        kitchen.Book.Recipes.Values.Where(recipe => recipe.Id != Recipe.DarkFood && (recipe.IsExact || recipe.Tags.Count > 0));
 
     /// <summary>
     /// The recipes of every group that holds one the player has cooked or reached the level for.

@@ -232,7 +232,7 @@ public static class QueueCook
     {
         // Repeats the id and unlock checks of Reservation.IsCookable, then requires that the stove
         // takes the recipe and holds its slots.
-        return recipe.Id != 100 && recipe.IsUnlocked(kitchen.Level, kitchen.CraftUnlocked) && stove.Takes(recipe.Id) && CookRun.Slots(stove, takes) <= stove.MaxFood;
+        return recipe.Id != Recipe.DarkFood && recipe.IsUnlocked(kitchen.Level, kitchen.CraftUnlocked) && stove.Takes(recipe.Id) && CookRun.Slots(stove, takes) <= stove.MaxFood;
     }
 
     private static string TagKey(Recipe recipe)

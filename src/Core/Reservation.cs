@@ -83,7 +83,7 @@ public sealed class Reservation
     /// <summary>Whether the game would even let a pot open for this dish, menu level and unlock.</summary>
     private static bool IsCookable(Kitchen kitchen, Recipe recipe)
     {
-        return recipe.Id != 100 && recipe.IsUnlocked(kitchen.Level, kitchen.CraftUnlocked);
+        return recipe.Id != Recipe.DarkFood && recipe.IsUnlocked(kitchen.Level, kitchen.CraftUnlocked);
     }
 
     /// <summary>
