@@ -41,7 +41,7 @@ internal static class BagRefresh
     private static Action<string> _log = _ => { };
 
     /// <summary>Puts the hook on. If it fails, the bag is just refreshed on every move as before.</summary>
-    public static void Apply(HarmonyLib.Harmony harmony, Func<bool> isScreenOpen, Action<string> log)
+    public static void Apply(Harmony harmony, Func<bool> isScreenOpen, Action<string> log)
     {
         _isScreenOpen = isScreenOpen;
         _log = log;

@@ -35,9 +35,9 @@ public sealed class OverlayDelta
         if (reader.Read() && reader.TokenType == JsonTokenType.StartObject)
             while (reader.Read() && reader.TokenType == JsonTokenType.PropertyName)
             {
-                var book = reader.ValueTextEquals("book");
+                var isBook = reader.ValueTextEquals("book");
                 reader.Read();
-                if (book && reader.TokenType == JsonTokenType.StartArray)
+                if (isBook && reader.TokenType == JsonTokenType.StartArray)
                     while (reader.Read() && reader.TokenType != JsonTokenType.EndArray)
                     {
                         var start = (int)reader.TokenStartIndex;
@@ -91,11 +91,11 @@ public sealed class OverlayDelta
         int? id = null;
         while (reader.Read() && reader.TokenType == JsonTokenType.PropertyName)
         {
-            var value = reader.ValueTextEquals("id");
+            var isId = reader.ValueTextEquals("id");
             reader.Read();
-            if (value)
+            if (isId)
                 id = reader.TokenType == JsonTokenType.Number && reader.TryGetInt32(out var parsed)
-                    ? parsed : (int?)null;
+                    ? parsed : null;
             reader.Skip();
         }
         return id;

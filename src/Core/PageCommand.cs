@@ -79,10 +79,10 @@ public abstract record PageCommand
             ( "add", 2 ) when TryId ( parts [ 1 ], out var id ) => new Add ( id ),                                           // wire: "cookinghub|add|<ItemId>"
             ( "season", 2 ) when TryId ( parts [ 1 ], out var id ) => new Add ( id ),                                        // wire: "cookinghub|season|<ItemId>" (the same add)
             ( "repeat", 1 ) => new Repeat (),                                                                                // wire: "cookinghub|repeat"
-            ( "queue", 2 ) when TryId ( parts [ 1 ], out var rid ) => new Queue ( rid ),                                     // wire: "cookinghub|queue|<recipeId>"
-            ( "unqueue", 2 ) when TryId ( parts [ 1 ], out var rid ) => new Unqueue ( rid ),                                 // wire: "cookinghub|unqueue|<recipeId>"
+            ( "queue", 2 ) when TryId ( parts [ 1 ], out var id ) => new Queue ( id ),                                       // wire: "cookinghub|queue|<recipeId>"
+            ( "unqueue", 2 ) when TryId ( parts [ 1 ], out var id ) => new Unqueue ( id ),                                   // wire: "cookinghub|unqueue|<recipeId>"
             ( "topup", 1 ) => new TopUp (),                                                                                  // wire: "cookinghub|topup"
-            ( "swap", 2 ) when TryId ( parts [ 1 ], out var sid ) => new Swap ( sid ),                                       // wire: "cookinghub|swap|<ItemId>"
+            ( "swap", 2 ) when TryId ( parts [ 1 ], out var id ) => new Swap ( id ),                                         // wire: "cookinghub|swap|<ItemId>"
 
             _ => null,
         };

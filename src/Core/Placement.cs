@@ -26,7 +26,7 @@ namespace CookingHub.Core
             /// <summary>
             /// Builds a Stays with an empty Refused list instead of null.
             /// </summary>
-            public Stays(ReadyDish dish) : this(dish, System.Array.Empty<string>()) { }
+            public Stays(ReadyDish dish) : this(dish, Array.Empty<string>()) { }
         }
     }
 }

@@ -50,7 +50,7 @@ public static class Quality
 
         // Rolls run from the floor to 100 inclusive, so a floor of 40 gives 61 rolls, and each
         // chance is its count over 61.
-        double rolls = 101 - floor;
+        double rolls = Top + 1 - floor;
         return new Odds(floor, parts, counts.Select(count => count / rolls).ToList(), Score(floor, bonus));
     }
 
@@ -65,7 +65,7 @@ public static class Quality
 
         // Walks down from the top rung until the score reaches one: with map 0, 30, 60, 90, a
         // score of 75 lands on tier 2, and anything under the second rung gets tier 0.
-        var tier = 3;
+        var tier = (int)Tier.Perfect;
         while (tier > 0 && score < qualityMap[tier])
         {
             tier--;
@@ -87,7 +87,7 @@ public static class Quality
 
         // With a first bonus of 10 and a ratio of 0.5, three seasonings sum to 17.5, which rounds
         // to even as 18.
-        return (int)Math.Round((double)total, MidpointRounding.ToEven);
+        return (int)Math.Round(total, MidpointRounding.ToEven);
     }
 
     private static List<Part> Parts(QualityRules rules, Recipe recipe, PotMix mix)

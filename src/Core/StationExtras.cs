@@ -17,5 +17,5 @@ public sealed record StationExtras(
     /// No last dish, start zero, an empty queue and no reservation: the default Overlay uses when
     /// extras are omitted.
     /// </summary>
-    public static readonly StationExtras None = new(null, 0, System.Array.Empty<int>());
+    public static readonly StationExtras None = new(null, 0, Array.Empty<int>());
 }
