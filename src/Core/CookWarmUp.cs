@@ -35,36 +35,36 @@ namespace CookingHub.Core
         {
             var items = new Dictionary<int, Item>
             {
-                [Rice] = new(Rice, "Rice", null, 1, 5, true,
+                [Rice] = new(Rice, "Rice", null, Grain, 5, true,
                              new[] { 6, 0, 1, 0, 0 }),
-                [Pork] = new(Pork, "Pork", null, 2, 2, true, null),
-                [Salt] = new(Salt, "Salt", null, 8, 0, true, null),
+                [Pork] = new(Pork, "Pork", null, Meat, 2, true, null),
+                [Salt] = new(Salt, "Salt", null, FoodType.Seasonings, 0, true, null),
                 [Firewood] = new(Firewood, "Firewood", null, 0, 0, false, null),
                 [Bowl] = new(Bowl, "Bowl", null, 0, 1, false,
-                             new[] { Rice, 1, 2, 0, 0 }),
+                             new[] { 10, 1, 2, 0, 0 }),
             };
 
             var recipes = new Dictionary<int, Recipe>
             {
                 [PorkRice] = new(PorkRice, "Pork Rice", new[] { Rice, Pork },
-                    Array.Empty<int>(), 2, new[] { 0, Salt, 60, 90 }, 0, 1, 60,
+                    Array.Empty<int>(), 2, new[] { 0, 30, 60, 90 }, 0, 1, 60,
                     new[] { Bowl, Bowl, Bowl, Bowl }, 0),
                 [StirFry] = new(StirFry, "Stir Fry", Array.Empty<int>(),
-                    new[] { Grain, Meat }, 2, new[] { 0, Salt, 60, 90 }, 1, 1, 60,
+                    new[] { Grain, Meat }, 2, new[] { 0, 30, 60, 90 }, 1, 1, 60,
                     new[] { Bowl, Bowl, Bowl, Bowl }, 0),
             };
 
             var book = new Cookbook(items, recipes,
-                new[] { new FoodType(1, "Grain", null),
-                        new FoodType(2, "Meat", null),
-                        new FoodType(8, "Seasoning", null) },
+                new[] { new FoodType(Grain, "Grain", null),
+                        new FoodType(Meat, "Meat", null),
+                        new FoodType(FoodType.Seasonings, "Seasoning", null) },
                 QualityRules.Shipped);
 
             var mapped = new[]
             {
-                new Stack(1, Rice, 1, Bag, "Bag", Rice, false, false), new Stack(2, Rice, 1, Bag, "Bag", 0, true, false),
-                new Stack(3, Pork, 1, Chest, "Chest", Salt, false, false), new Stack(4, Salt, 2, Bag, "Bag", null, false, false),
-                new Stack(7, Rice, 1, Chest, "Chest", Pork, false, false), new Stack(8, Pork, 1, Bag, "Bag", Firewood, false, false),
+                new Stack(1, Rice, 1, Bag, "Bag", 10, false, false), new Stack(2, Rice, 1, Bag, "Bag", 0, true, false),
+                new Stack(3, Pork, 1, Chest, "Chest", 30, false, false), new Stack(4, Salt, 2, Bag, "Bag", null, false, false),
+                new Stack(7, Rice, 1, Chest, "Chest", 20, false, false), new Stack(8, Pork, 1, Bag, "Bag", 40, false, false),
             };
 
             var fuel = new Fuel(4, 1, new[] { Firewood },
@@ -76,10 +76,10 @@ namespace CookingHub.Core
                                   new[] { new Stack(6, Salt, 1, Workbench, "Pot", null, false, false) },
                                   forecasts, "Stove", 1f, 0, fuel, false);
 
-            var kitchen = new Kitchen(book, 2, new[] { 1 }, new[] { 1 }, mapped, stove, 3);
+            var kitchen = new Kitchen(book, 2, new[] { PorkRice }, new[] { PorkRice }, mapped, stove, Kitchen.ShippedMultiPotLevel);
 
             // Overlay rows and the overlay JSON that carries them on.
-            var queue = CookQueue.Empty.Add(StoveId, 2);
+            var queue = CookQueue.Empty.Add(StoveId, StirFry);
             var reservation = Reservation.Of(kitchen, queue, true, false);
             var delta = new OverlayDelta();
             var first = delta.Next(CookView.Overlay(kitchen, stove, true,
@@ -114,7 +114,7 @@ namespace CookingHub.Core
             using var document = JsonDocument.Parse(json);
             var count = 0;
             foreach (var element in document.RootElement.GetProperty("book").EnumerateArray())
-                if (element.ValueKind == System.Text.Json.JsonValueKind.Number) count++;
+                if (element.ValueKind == JsonValueKind.Number) count++;
             return count;
         }
     }
