@@ -15,7 +15,7 @@ using CookingHub.Adapters;
 namespace CookingHub;
 
 [BepInPlugin(Guid, "Cooking Hub", Version)]
-[BepInDependency("com.dev.survivallog.exiledtoolkit", ">=0.11.0")]
+[BepInDependency(OptionalLive.ToolkitGuid, OptionalLive.ToolkitVersion)]
 [BepInDependency(StackingGuid, BepInDependency.DependencyFlags.SoftDependency)]
 public sealed class Plugin : BasePlugin
 {

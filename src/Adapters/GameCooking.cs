@@ -80,7 +80,7 @@ internal sealed partial class GameCooking : ICookGame, IKitchenWatch, IDishGame
 
     // Where each piece moved here came from, by its instance id.
     private readonly Dictionary<long, long> _origins = new();
-    private int _multiPotLevel = 3;                // the level that unlocks several pots; read with the catalogue
+    private int _multiPotLevel = Kitchen.ShippedMultiPotLevel; // the level that unlocks several pots; read with the catalogue
 
     // Rows are fetched once per config and kept.
     private readonly Dictionary<int, ItemRow> _itemRows = [];
@@ -222,11 +222,11 @@ internal sealed partial class GameCooking : ICookGame, IKitchenWatch, IDishGame
             var before = Holding(items, toOwnerId);
             // Success needs both a true answer from the game and a visible change in the
             // destination's stacks, units or uses.
-            var moved1 = items.TryQuickMoveItem(piece, fromOwnerId, toOwnerId, false, false)
+            var isMoved = items.TryQuickMoveItem(piece, fromOwnerId, toOwnerId, false, false)
                 && Holding(items, toOwnerId) != before;
             // This runs after every attempt, whether or not the piece moved.
             items.RefreshCookingPendingIfSource(fromOwnerId);
-            if (!moved1)
+            if (!isMoved)
             {
                 _log($"the game did not move a use of item {instanceId} from {fromOwnerId} to {toOwnerId}");
                 // A split piece that failed to move is merged back into the source owner, so a
@@ -488,13 +488,12 @@ internal sealed partial class GameCooking : ICookGame, IKitchenWatch, IDishGame
         // Kinds are the config ids of the non-empty slots, so stock is offered only for kinds
         // already burning, or for the initial kinds when nothing burns.
         var slots = cooking.GetFuelSlots();
-        var held = new HashSet<int>();
+        var kinds = new HashSet<int>();
         for (var i = 0; slots is not null && i < slots.Count; i++)
-            if (slots[i] is { Count: > 0 } slot) held.Add(slot.ConfigId);
+            if (slots[i] is { Count: > 0 } slot) kinds.Add(slot.ConfigId);
         // A stove with no fuel in it takes the kinds its config starts with.
-        if (held.Count == 0 && cook.InitialFuel is { } initial)
-            for (var i = 0; i < initial.Count; i++) held.Add(initial[i]);
-        var kinds = held;
+        if (kinds.Count == 0 && cook.InitialFuel is { } initial)
+            for (var i = 0; i < initial.Count; i++) kinds.Add(initial[i]);
 
         // The arguments are the slot capacity, the current slot count, the accepted kinds and the
         // reachable fuel stacks.
@@ -686,13 +685,13 @@ internal sealed partial class GameCooking : ICookGame, IKitchenWatch, IDishGame
             book =>
             {
                 // Only this final callback publishes the book. The catalogue, its key and its
-                // config change together, and the multi-pot level falls back to 3 when the global
-                // setting is missing; the cast drops any fraction of Params2.
+                // config change together, and the multi-pot level falls back to the shipped one
+                // when the global setting is missing; the cast drops any fraction of Params2.
                 var cfg = config.TryGet_Config_GlobalSetting("CookingMultiPot_UnlockLevel");
                 _catalog = book;
                 _catalogKey = key;
                 _catalogConfig = config;
-                _multiPotLevel = cfg is not null ? (int)cfg.Params2 : 3;
+                _multiPotLevel = cfg is not null ? (int)cfg.Params2 : Kitchen.ShippedMultiPotLevel;
                 _log($"read {book.Items.Count} foods and dishes, {book.Recipes.Count} recipes, {book.Types.Count} food types");
             }));
     }
@@ -1115,7 +1114,7 @@ internal sealed partial class GameCooking : ICookGame, IKitchenWatch, IDishGame
         return Math.Max(0, (item.TimeLeft + item.StartTime - Furniture.GetCompressorNowHours()) * scale / 24f);
     }
 
-    // ---------------------------------------------------------------- IDishGame
+    // ---------------------------------------------------------------- ICookGame
     // Idle pots that could be started, and starting them.
 
     public IReadOnlyList<IdleStove> IdleStoves()
